@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using BusinessRules.Antispam.Antiphishing;
 using BusinessRules.Antispam.PreprocessFilters;
+using BusinessRules.Antispam.Statistics;
 using BusinessRules.Scanning;
 using BusinessRules.Scanning.Transport;
 using Common.PerformanceCounters;

@@ -72,7 +72,7 @@ namespace BusinessRules.Antispam
 		{
 			var watch = Stopwatch.StartNew();
 
-			var jalsanorConfiguration = _antispamConfigurationProvider.CreateJalsanorConfiguration();
+			var jalsanorConfiguration = _antispamConfigurationProvider.CreateKasConfiguration();
 			var originalScanResult = ScanMessage(task.ContentId, task.Message, jalsanorConfiguration);
 
 			// The watch stops before the override and logging, so the elapsed time in the scan
@@ -103,7 +103,7 @@ namespace BusinessRules.Antispam
 				task.SetAntispamResult(
 					scanContext.FilterAction,
 					GetKashellResult(overridedScanResult), 
-					overridedScanResult.EngineResult.Status,
+					(AntispamVerdictForStatistics)overridedScanResult.EngineResult.Status,
 					overridedScanResult.EngineResult.IsQuarantineSuggested,
 					CommonAlgorithms.EqualsIgnoreCase(overridedScanResult.EngineResult.Method, "cloud"),
 					overridedScanResult.UrlsExtractionWasRequested,
@@ -118,7 +118,7 @@ namespace BusinessRules.Antispam
 		/// </summary>
 		private AntispamScanResult OverrideScanResultIfRequired(AntispamProcessorTask task, AntispamScanResult originalScanResult)
 		{
-			AntispamVerdictForStatistics resultStatus = originalScanResult.EngineResult.Status;
+			AntispamVerdictForStatistics resultStatus = (AntispamVerdictForStatistics)originalScanResult.EngineResult.Status;
 
 			var isInternal = task.Message.IsInternalOrigin() && (resultStatus == AntispamVerdictForStatistics.JALSANOR_STATUS_MASS_MAIL ||
 			                                                     resultStatus == AntispamVerdictForStatistics.JALSANOR_STATUS_PROBABLE_SPAM ||
@@ -138,7 +138,7 @@ namespace BusinessRules.Antispam
 		/// With either SPF or DNS checks turned off, the mode is always FullEmailValidationDisabled
 		/// and the new headers are not inspected.
 		/// </summary>
-		private HeuristicMailScannerMode GetHeuristicMailScannerMode(JalsanorConfiguration jalsanorConfiguration, string[] newHeaders)
+		private HeuristicMailScannerMode GetHeuristicMailScannerMode(KasConfiguration jalsanorConfiguration, string[] newHeaders)
 		{
 			if (!jalsanorConfiguration.UseSpf || !jalsanorConfiguration.UseDns)
 				return HeuristicMailScannerMode.FullEmailValidationDisabled;
@@ -168,7 +168,7 @@ namespace BusinessRules.Antispam
 		/// Order matters: a blacklisted sender returns before the size check, and both return
 		/// before any engine call, counter increment or scan log entry.
 		/// </summary>
-		private AntispamScanResult ScanMessage(Guid storeObjectId, IAntispamTransportMessage message, JalsanorConfiguration jalsanorConfiguration)
+		private AntispamScanResult ScanMessage(Guid storeObjectId, IAntispamTransportMessage message, KasConfiguration jalsanorConfiguration)
 		{
 			string blacklistedAddress;
 
@@ -270,11 +270,11 @@ namespace BusinessRules.Antispam
 			{
 				kashellResult = KashellResult.IsBadFormat;
 			}
-			else if (aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_ERROR || scanResult.IsScanTimedOut)
+			else if (aggregatedJalsanorStatus == JalsanorStatus.SstError || scanResult.IsScanTimedOut)
 			{
 				kashellResult = KashellResult.Error;
 			}
-			else if (aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_FORMAL || aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_PROBABLE_SPAM || aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_MASS_MAIL || aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_SUSPICIOUS || aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_PHISHING)
+			else if (aggregatedJalsanorStatus == JalsanorStatus.KassFormal || aggregatedJalsanorStatus == JalsanorStatus.KassProbableSpam || aggregatedJalsanorStatus == JalsanorStatus.KassMassMail || aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_SUSPICIOUS || aggregatedJalsanorStatus == JalsanorStatus.JALSANOR_STATUS_PHISHING)
 			{
 				kashellResult = KashellResult.IsTagged;
 			}

@@ -6,6 +6,7 @@ using Enterprise.Scanning.Antispam;
 using InterceptorContext;
 using InterceptorContext.MessageProperties;
 using BusinessRules.Scanning.AcceptedDomains;
+using BusinessRules.Scanning;
 
 namespace BusinessRules.Antispam
 {

@@ -253,7 +253,7 @@ namespace BusinessRules.Antispam.Antiphishing
         private static AntispamVerdictForStatistics GetVerdictForStatistics(AntiphishingScanResult scanResult)
         {
             // Failures are counted as not detected in statistics.
-            return scanResult.MailCheckingResult.IsPhishingDetected() ? AntispamVerdictForStatistics.PHISHING : AntispamVerdictForStatistics.KAS_STATUS_NOT_DETECTED;
+            return scanResult.MailCheckingResult.IsPhishingDetected() ? AntispamVerdictForStatistics.PHISHING : AntispamVerdictForStatistics.JALSANOR_STATUS_NOT_DETECTED;
         }
 
         private AntiphishingMessageScanContext CreateMessageScanContext(IAntispamTransportMessage message, AntiphishingScanResult scanResult, Guid storeObjectId, TimeSpan scanningTime)

@@ -78,12 +78,12 @@ namespace BusinessRules.Antispam.ContentReputation
                 case MessageProcessingAction.MessageShouldBePassed:
                     // KSN detections are counted as an extra statistic on top of the normal
                     // verdict. KSN spam is not counted when the verdict is already phishing.
-                    if (antispamCompositeScanContext.IsPhishingDetectedByKsn)
+                    if (antispamCompositeScanContext.IsPhishingDetectedByCytazo)
                     {
                         _antispamStatisticsWriter.WriteStatisticsForScannedMessage(AntispamVerdictForStatistics.KSN_PHISHING, 
                             antispamCompositeScanContext.Message.Size);
                     }
-                    else if (antispamCompositeScanContext.IsSpamDetectedByKsn 
+                    else if (antispamCompositeScanContext.IsSpamDetectedByCytazo 
                         && antispamCompositeScanContext.VerdictForStatistics != AntispamVerdictForStatistics.PHISHING)
                     {
                         _antispamStatisticsWriter.WriteStatisticsForScannedMessage(AntispamVerdictForStatistics.KSN_SPAM,

@@ -36,7 +36,7 @@ namespace BusinessRules.Antispam.OnScanActions
 
 			// Mass mail is tested first. When mass mail notifications are off, the else branch is
 			// still taken, but its statuses cannot match, so nothing is logged.
-			if (kasStatus == Exchange.Scanning.Antispam.Interfaces.KasStatus.MassMail &&
+			if (kasStatus == Exchange.Scanning.Antispam.Interfaces.JalsanorStatus.KassMassMail &&
                  AntispamNotificationSubset.MassMailNotificationSettings.IsEnabled)
             {
                 Log(
@@ -44,9 +44,9 @@ namespace BusinessRules.Antispam.OnScanActions
                     1026,
                     messageScanContext);
             }
-            else if (kasStatus == Exchange.Scanning.Antispam.Interfaces.KasStatus.Infected ||
-                     kasStatus == Exchange.Scanning.Antispam.Interfaces.KasStatus.ProbablySpam || 
-                     kasStatus == Exchange.Scanning.Antispam.Interfaces.KasStatus.Blacklisted)
+            else if (kasStatus == Exchange.Scanning.Antispam.Interfaces.JalsanorStatus.KassSpam ||
+                     kasStatus == Exchange.Scanning.Antispam.Interfaces.JalsanorStatus.KassProbableSpam || 
+                     kasStatus == Exchange.Scanning.Antispam.Interfaces.JalsanorStatus.KassBlacklisted)
             {
                 if (AntispamNotificationSubset.SpamNotificationSettings.IsEnabled)
                 {

@@ -72,7 +72,7 @@ namespace BusinessRules.Antispam.OnScanActions
         {
             return scanContext.Message.InterceptorType == MessageProperties.InterceptorType.Smtp && 
                 (scanContext.VerdictForStatistics == Statistics.AntispamVerdictForStatistics.PHISHING || 
-                scanContext.VerdictForStatistics == Statistics.AntispamVerdictForStatistics.KAS_STATUS_SPAM
+                scanContext.VerdictForStatistics == Statistics.AntispamVerdictForStatistics.JALSANOR_STATUS_SPAM
                     );
         }
     }

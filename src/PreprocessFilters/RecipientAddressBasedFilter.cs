@@ -53,7 +53,7 @@ namespace BusinessRules.Antispam.PreprocessFilters
 
             _statisticsComponentDataSink()
                 .PutData(_statisticsComponentDataFactory
-                    .CreateAntispamStatisticsComponentData(AntispamVerdictForStatistics.KAS_STATUS_NOT_DETECTED,
+                    .CreateAntispamStatisticsComponentData(AntispamVerdictForStatistics.JALSANOR_STATUS_NOT_DETECTED,
                         (int) message.Size));
         }
 

@@ -88,6 +88,6 @@ namespace BusinessRules.Antispam.PreprocessFilters
         private AntispamStatisticsComponentData GetStatisticsComponentData(
             IAntispamTransportMessage message) 
             => _statisticsComponentDataFactory.CreateAntispamStatisticsComponentData(
-                AntispamVerdictForStatistics.KAS_STATUS_NOT_DETECTED, (int) message.Size);
+                AntispamVerdictForStatistics.JALSANOR_STATUS_NOT_DETECTED, (int) message.Size);
     }
 }

@@ -1,23 +1,35 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-
+// Replacement for the product's common mail and dashboard library: only the members this component calls.
 namespace Common.Emailing
 {
-    // used by: AntispamMassMailAfterScanProcessor.cs, ContentReputation/ContentReputationService.cs, OnScanActions/MessageHeadersWriter.cs, PreprocessFilters/AntispamBasesStatusBasedFilter.cs, PreprocessFilters/AntispamOutboundFilter.cs, PreprocessFilters/IpWhitelistBasedFilter.cs, PreprocessFilters/LicenseBasedFilter.cs, PreprocessFilters/SenderAddressBasedFilter.cs, PreprocessFilters/SwitchBasedFilter.cs
     public sealed class MessageHeader
     {
         public string Name { get; set; }
         public string Value { get; set; }
+
+        public override string ToString() => $"{Name}: {Value}";
     }
 }
+
 namespace Common.Dashboard
 {
-    // used by: ContentReputation/Statistics/ContentReputationStatisticsProvider.cs
-    public interface IContentReputationStatisticsProvider { }
-    // used by: ContentReputation/Statistics/ContentReputationStatisticsProvider.cs
+    /// <summary>
+    /// What the dashboard asks of the content reputation feature.
+    /// </summary>
+    public interface IContentReputationStatisticsProvider
+    {
+        ContentReputationStatistics GetContentReputationStatistics();
+    }
+
     public sealed class ContentReputationStatistics
     {
-        public ContentReputationStatistics(long totalDeferredMessagesCount, long deferredMessagesQueueLength) { }
+        public ContentReputationStatistics(long totalDeferredMessagesCount, long deferredMessagesQueueLength)
+        {
+            TotalDeferredMessagesCount = totalDeferredMessagesCount;
+            DeferredMessagesQueueLength = deferredMessagesQueueLength;
+        }
+
+        public long TotalDeferredMessagesCount { get; }
+
+        public long DeferredMessagesQueueLength { get; }
     }
 }

@@ -1,31 +1,74 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
+// Replacement for the product's Security Center integration interfaces: only the members this component
+// calls, and a plain stand-in for the Security Center events notifier that records each event in a file.
+using Enterprise.Common.Logging;
+using Enterprise.Ksc.Integration.Interfaces.Events;
+using Enterprise.Ksc.Integration.Interfaces.Events.Kse;
 
 namespace Enterprise.Ksc.Integration.Interfaces.Events
 {
-    // used by: (other missing types only)
-    public sealed class KscEvent { }
-    // used by: (other missing types only)
+    public sealed class KscEvent
+    {
+        public KscEvent(string eventType, string description)
+        {
+            EventType = eventType;
+            Description = description;
+        }
+
+        public string EventType { get; }
+
+        public string Description { get; }
+
+        public override string ToString() => $"{EventType}: {Description}";
+    }
+
     public sealed class KscEventSettings
     {
-        public KscEvent ToKscEventWithDescription(string description) { throw null; }
+        public KscEventSettings(string eventType)
+        {
+            EventType = eventType;
+        }
+
+        public string EventType { get; }
+
+        public KscEvent ToKscEventWithDescription(string description) => new KscEvent(EventType, description);
     }
 }
+
 namespace Enterprise.Ksc.Integration.Interfaces.Events.Kse
 {
-    // used by: (other missing types only)
     public interface IKseKscEventSettingsFactory
     {
-        Enterprise.Ksc.Integration.Interfaces.Events.KscEventSettings CreateOutboundMailDetectedEventSettings();
+        KscEventSettings CreateOutboundMailDetectedEventSettings();
+    }
+
+    public sealed class KseKscEventSettingsFactory : IKseKscEventSettingsFactory
+    {
+        public KscEventSettings CreateOutboundMailDetectedEventSettings() => new KscEventSettings("OutboundMailDetected");
     }
 }
+
 namespace Kse.Ksc.Integration.Interfaces
 {
-    // used by: OnScanActions/OutboundMailDetectsLogWriter.cs
     public interface IKseProductSpecificKscEventsNotifier
     {
-        Enterprise.Ksc.Integration.Interfaces.Events.Kse.IKseKscEventSettingsFactory KscEventSettingsFactory { get; }
-        void NotifyEvent(Enterprise.Ksc.Integration.Interfaces.Events.KscEvent kscEvent);
+        IKseKscEventSettingsFactory KscEventSettingsFactory { get; }
+        void NotifyEvent(KscEvent kscEvent);
+    }
+
+    /// <summary>
+    /// Plain stand-in for the Security Center events notifier: each event becomes a line of the file.
+    /// </summary>
+    public sealed class SecurityCenterEventsNotifierStandIn : IKseProductSpecificKscEventsNotifier
+    {
+        private readonly LogFile _file;
+
+        public SecurityCenterEventsNotifierStandIn(LogFile file)
+        {
+            _file = file;
+        }
+
+        public IKseKscEventSettingsFactory KscEventSettingsFactory { get; } = new KseKscEventSettingsFactory();
+
+        public void NotifyEvent(KscEvent kscEvent) => _file.WriteLine("SecurityCenter", kscEvent.ToString());
     }
 }

@@ -1,0 +1,7 @@
+namespace BusinessRules.Antispam.AddressMatching
+{
+	public interface IIpAddressListMatcher
+	{
+		bool AnyMatches(string address);
+	}
+}

@@ -1,0 +1,9 @@
+using InterceptorContext;
+
+namespace BusinessRules.Antispam.AddressMatching
+{
+	public interface IWhitelistedAddressChecker
+	{
+		bool IsWhitelisted(IAntispamTransportMessage message);
+	}
+}

@@ -1,0 +1,7 @@
+namespace BusinessRules.Antispam.Antiphishing
+{
+    public interface IAntiphishingProcessor
+    {
+        void ProcessTask(AntispamProcessorTask task);
+    }
+}

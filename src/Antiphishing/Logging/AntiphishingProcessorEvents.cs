@@ -1,0 +1,13 @@
+namespace BusinessRules.Antispam.Antiphishing.Logging
+{
+    public enum AntiphishingProcessorEvents
+    {
+        MessageProcessingStarted,
+        MessageProcessingSucceeded,
+        MessageProcessingFailed,
+        PhishingDetectedByDatabase,
+        PhishingDetectedByKsn,
+        PhishingDetectedByHeuristic,
+        PhishingSilentDetect
+    }
+}

@@ -1,0 +1,7 @@
+namespace BusinessRules.Antispam.ContentReputation
+{
+    public interface IContentReputationSwitcher
+    {
+        bool IsContentReputationEnabled { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BusinessRules.Antispam.ContentReputation.Statistics
+{
+    public interface IAntispamDeferredStatisticsComponentDataFactory
+    {
+        AntispamDeferredStatisticsComponentData CreateAntispamDeferredStatisticsComponentData();
+    }
+}

@@ -1,0 +1,8 @@
+namespace BusinessRules.Antispam.Logging
+{
+	public enum ContentReputationQuarantineRegistryEvents
+	{
+		ContentReputationMessageAdded,
+		ContentReputationMessageRemoved
+	}
+}

@@ -1,0 +1,8 @@
+namespace BusinessRules.Antispam.OnScanActions
+{
+    public enum AntispamMessagePostProcessorsEvents
+    {
+        MessageSclWasModified,
+        MessageSubjectWasModified
+    }
+}

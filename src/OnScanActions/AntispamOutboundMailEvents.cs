@@ -1,0 +1,7 @@
+namespace BusinessRules.Antispam.OnScanActions
+{
+    public enum AntispamOutboundMailEvents
+    {
+        OutboundMailDetected
+    }
+}

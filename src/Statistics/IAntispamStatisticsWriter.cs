@@ -1,0 +1,9 @@
+namespace BusinessRules.Antispam.Statistics
+{
+	public interface IAntispamStatisticsWriter
+	{
+		void WriteStatisticsForDeferredMessage();
+
+		void WriteStatisticsForScannedMessage(AntispamVerdictForStatistics verdict, long messageSize);
+	}
+}

@@ -1,81 +1,245 @@
+// Replacement for the product's antispam engine interfaces: only the members this component calls, and a plain stand-in for the antispam engine.
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text;
+using Enterprise.Antiphishing.Interfaces;
+using Enterprise.ObjectStore;
+using Exchange.Scanning.Antispam.Interfaces;
 
 namespace Enterprise.Scanning.Antispam
 {
-    // used by: AntispamCompilationArtifactsCheckingBasesSmokeTester.cs
     public interface IAntispamCompilationArtifactsPresenceChecker
     {
         bool IsDbFsPresent { get; }
     }
-    // used by: AntispamCompilationArtifactsCheckingBasesSmokeTester.cs
-    public sealed class AntispamCompilationArtifactsNotExistsException : Exception { }
-    // used by: AntispamConfigurationProvider.cs
+
+    public sealed class AntispamCompilationArtifactsNotExistsException : Exception
+    {
+        public AntispamCompilationArtifactsNotExistsException()
+            : base("The compiled antispam bases (db.fs) are missing.")
+        {
+        }
+    }
+
     public interface IAntispamDnsBlacklistSettings
     {
         bool Enabled { get; }
     }
-    // used by: AntispamConfigurationProvider.cs
+
     public interface IAntispamSpamUrlRealtimeBlocklistSettings
     {
         bool Enabled { get; }
     }
-    // used by: AntispamProcessor.cs
+
     public interface IAntispamScanner
     {
-        AntispamScanResult Scan(Guid storeObjectId, Exchange.Scanning.Antispam.Interfaces.Envelope envelope, AntispamScanSettings settings, string subject);
+        AntispamScanResult Scan(Guid storeObjectId, Envelope envelope, AntispamScanSettings settings, string subject);
     }
-    // used by: AntispamProcessor.cs
+
     public sealed class AntispamScanSettings
     {
-        public static AntispamScanSettings CreateWithoutMimePartExtractingSettings(Exchange.Scanning.Antispam.Interfaces.KasConfiguration configuration, Exchange.Scanning.Antispam.Interfaces.FilterOption[] filterOptions, TimeSpan timeout, bool usePhishingChecker) { throw null; }
+        private AntispamScanSettings(KasConfiguration configuration, FilterOption[] filterOptions, TimeSpan timeout, bool usePhishingChecker)
+        {
+            Configuration = configuration;
+            FilterOptions = filterOptions;
+            Timeout = timeout;
+            UsePhishingChecker = usePhishingChecker;
+        }
+
+        public KasConfiguration Configuration { get; }
+        public FilterOption[] FilterOptions { get; }
+        public TimeSpan Timeout { get; }
+        public bool UsePhishingChecker { get; }
+
+        public static AntispamScanSettings CreateWithoutMimePartExtractingSettings(KasConfiguration configuration, FilterOption[] filterOptions, TimeSpan timeout, bool usePhishingChecker)
+        {
+            return new AntispamScanSettings(configuration, filterOptions, timeout, usePhishingChecker);
+        }
     }
-    // used by: AntispamMessageScanContext.cs, AntispamProcessor.cs, AntispamTransportScanningLogger.cs, ComponentLoggerExtensions.cs, OnScanActions/AntispamMessageProcessedEventLogNotifier.cs, OnScanActions/MessageHeadersWriter.cs
+
     public sealed class AntispamScanResult
     {
-        public static AntispamScanResult Error;
-        public static AntispamScanResult MessageSizeExceeded;
-        public static AntispamScanResult GetBlacklisted(string blacklistedAddress) { throw null; }
-        public static AntispamScanResult GetCleanResultWithCopiedImportantFields(AntispamScanResult scanResult) { throw null; }
+        public static AntispamScanResult Error => Create(JalsanorStatus.SstError, 0, string.Empty);
+        public static AntispamScanResult MessageSizeExceeded => Create(JalsanorStatus.KassCheckingIsNotComplete, 0, "SizeLimit");
+
         public AntispamEngineResult EngineResult;
         public AntispamDataBaseInfo DataBaseInfo;
         public string BinariesVersion;
         public bool IsScanTimedOut;
         public bool UrlsExtractionWasRequested;
+
+        public static AntispamScanResult GetBlacklisted(string blacklistedAddress)
+        {
+            return Create(JalsanorStatus.KassBlacklisted, 100, "Blacklist", "Blacklisted sender: " + blacklistedAddress);
+        }
+
+        public static AntispamScanResult GetCleanResultWithCopiedImportantFields(AntispamScanResult scanResult)
+        {
+            var result = Create(JalsanorStatus.SstNotDetected, 0, string.Empty);
+            result.DataBaseInfo = scanResult.DataBaseInfo;
+            result.BinariesVersion = scanResult.BinariesVersion;
+            result.IsScanTimedOut = scanResult.IsScanTimedOut;
+            result.UrlsExtractionWasRequested = scanResult.UrlsExtractionWasRequested;
+            result.EngineResult.ExtractedUrls = scanResult.EngineResult.ExtractedUrls;
+            return result;
+        }
+
+        public override string ToString()
+        {
+            return $"{EngineResult}, timed out: {(IsScanTimedOut ? "yes" : "no")}";
+        }
+
+        private static AntispamScanResult Create(JalsanorStatus status, uint rate, string method, params string[] newHeaders)
+        {
+            return new AntispamScanResult
+            {
+                EngineResult = new AntispamEngineResult
+                {
+                    Status = status,
+                    Rate = rate,
+                    Method = method,
+                    ExtractedUrls = Array.Empty<string>(),
+                    NewHeaders = newHeaders,
+                },
+                DataBaseInfo = new AntispamDataBaseInfo(),
+                BinariesVersion = string.Empty,
+            };
+        }
     }
-    // used by: (other missing types only)
+
     public sealed class AntispamEngineResult
     {
-        public Exchange.Scanning.Antispam.Interfaces.JalsanorStatus Status;
+        public JalsanorStatus Status;
         public uint Rate;
         public string Method;
         public bool IsQuarantineSuggested;
         public string[] ExtractedUrls;
         public string[] NewHeaders;
+
+        public override string ToString()
+        {
+            return $"{Status} (rate {Rate}, method {Method})";
+        }
     }
-    // used by: (other missing types only)
+
     public sealed class AntispamDataBaseInfo
     {
         public DateTime GmtDateTime;
     }
+
+    /// <summary>
+    /// Plain stand-in for the antispam engine. It matches the raw message text and the subject
+    /// against &lt;bases&gt;/antispam-rules.txt, read on every scan; the first rule whose text
+    /// occurs (ordinal) wins. The first line of the file gives the bases' issue date.
+    /// </summary>
+    public sealed class StandInAntispamScanner : IAntispamScanner
+    {
+        private const string IssueDatePrefix = "# issued:";
+
+        private readonly IObjectStore _objectStore;
+        private readonly string _rulesPath;
+
+        public StandInAntispamScanner(IObjectStore objectStore, string basesFolder)
+        {
+            _objectStore = objectStore ?? throw new ArgumentNullException(nameof(objectStore));
+            _rulesPath = Path.Combine(basesFolder ?? throw new ArgumentNullException(nameof(basesFolder)), "antispam-rules.txt");
+        }
+
+        public AntispamScanResult Scan(Guid storeObjectId, Envelope envelope, AntispamScanSettings settings, string subject)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            byte[] content;
+            using (var storeObject = _objectStore.OpenObject(storeObjectId))
+            using (var buffer = new MemoryStream())
+            {
+                storeObject.Stream.CopyTo(buffer);
+                content = buffer.ToArray();
+            }
+
+            var text = Encoding.UTF8.GetString(content);
+            var lines = File.ReadAllLines(_rulesPath);
+            if (lines.Length == 0 || !lines[0].StartsWith(IssueDatePrefix, StringComparison.Ordinal))
+            {
+                throw new InvalidDataException($"{_rulesPath}: the first line must be '{IssueDatePrefix} <UTC date>'.");
+            }
+
+            var issueDate = DateTime.Parse(lines[0].Substring(IssueDatePrefix.Length), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            var match = lines
+                .Where(line => line.Trim().Length > 0 && !line.StartsWith("#", StringComparison.Ordinal))
+                .Select(ParseRule)
+                .ToArray()
+                .FirstOrDefault(rule => text.Contains(rule.Text, StringComparison.Ordinal) || (subject ?? string.Empty).Contains(rule.Text, StringComparison.Ordinal));
+            var engineResult = match.Result ?? new AntispamEngineResult { Status = JalsanorStatus.SstNotDetected, Method = "Content", NewHeaders = Array.Empty<string>() };
+            engineResult.ExtractedUrls = settings.UsePhishingChecker ? MessageUrls.Find(new MemoryStream(content)) : Array.Empty<string>();
+            stopwatch.Stop();
+
+            return new AntispamScanResult
+            {
+                EngineResult = engineResult,
+                DataBaseInfo = new AntispamDataBaseInfo { GmtDateTime = issueDate },
+                BinariesVersion = "Stand-in engine " + typeof(StandInAntispamScanner).Assembly.GetName().Version,
+                IsScanTimedOut = stopwatch.Elapsed > settings.Timeout,
+                UrlsExtractionWasRequested = settings.UsePhishingChecker,
+            };
+        }
+
+        private (string Text, AntispamEngineResult Result) ParseRule(string line)
+        {
+            var fields = line.Split('\t');
+            if (fields.Length != 5 || fields[0].Length == 0)
+            {
+                throw new InvalidDataException($"{_rulesPath}: '{line}' is not text, status, rate, method and quarantine flag separated by tabs.");
+            }
+
+            return (fields[0], new AntispamEngineResult
+            {
+                Status = Enum.Parse<JalsanorStatus>(fields[1]),
+                Rate = uint.Parse(fields[2], CultureInfo.InvariantCulture),
+                Method = fields[3],
+                IsQuarantineSuggested = bool.Parse(fields[4]),
+                NewHeaders = new[] { "Rule: " + fields[3] },
+            });
+        }
+    }
 }
+
 namespace Exchange.Scanning.Antispam.Interfaces
 {
-    // used by: AntispamMessageScanContext.cs, AntispamPerformanceCounterSet.cs, AntispamProcessor.cs
     public enum JalsanorStatus { SstNotDetected, KassSpam, KassProbableSpam, KassFormal, KassBlacklisted, KassMassMail, KassTrusted, KassCheckingIsNotComplete, SstError, JALSANOR_STATUS_BAD_FORMAT, JALSANOR_STATUS_SUSPICIOUS, JALSANOR_STATUS_PHISHING }
-    // used by: AntispamConfigurationProvider.cs, AntispamProcessor.cs
+
     public sealed class FilterOption
     {
         public string Name { get; set; }
         public int Value { get; set; }
+        public override string ToString() => $"{Name}={Value}";
     }
-    // used by: AntispamProcessor.cs, ComponentLoggerExtensions.cs
+
     public sealed class Envelope
     {
-        public Envelope(string clientAddress, string clientHostName, string heloDomain, string from, string[] recipients) { }
+        public Envelope(string clientAddress, string clientHostName, string heloDomain, string from, string[] recipients)
+        {
+            ClientAddress = clientAddress;
+            ClientHostName = clientHostName;
+            HeloDomain = heloDomain;
+            From = from;
+            Recipients = recipients ?? Array.Empty<string>();
+        }
+
+        public string ClientAddress { get; }
+        public string ClientHostName { get; }
+        public string HeloDomain { get; }
+        public string From { get; }
+        public string[] Recipients { get; }
+
+        public override string ToString()
+        {
+            return $"client={ClientAddress}; host={ClientHostName}; helo={HeloDomain}; from={From}; to={string.Join(", ", Recipients)}";
+        }
     }
-    // used by: AntispamConfigurationProvider.cs
+
     public sealed class KasConfiguration
     {
         public bool ParsePlainText { get; set; }

@@ -35,6 +35,31 @@ namespace BusinessRules.Antispam
 		}
 
 		/// <summary>
+		/// A mass-mail verdict on a message whose sender, or else whose recipients, are on the
+		/// mass-mail whitelist becomes clean, and the message gets the header that says which list
+		/// applied. Any other result, and a timed-out scan, passes through unchanged.
+		/// </summary>
+		public AntispamScanResult ProcessScanResult(AntispamScanResult scanResult, IAntispamTransportMessage message)
+		{
+			if (scanResult.IsScanTimedOut || scanResult.EngineResult.Status != JalsanorStatus.KassMassMail)
+			{
+				return scanResult;
+			}
+
+			var isSenderWhiteListed = _massMailSenderWhitelistedAddressChecker.IsWhitelisted(message);
+
+			if (!isSenderWhiteListed && !_massMailRecipientsWhitelistedAddressChecker.IsWhitelisted(message))
+			{
+				return scanResult;
+			}
+
+			AddMassMailHeaders(message, isSenderWhiteListed);
+			_logger.WriteInformation($"The mass mail verdict for message {message.MessageId} is ignored: the {(isSenderWhiteListed ? "sender" : "recipients")} are on the mass mail white list.");
+
+			return AntispamScanResult.GetCleanResultWithCopiedImportantFields(scanResult);
+		}
+
+		/// <summary>
 		/// Добавляем в письмо заголовки массовых рассылок.
 		/// </summary>
 		/// <param name="message"> Письмо. </param>

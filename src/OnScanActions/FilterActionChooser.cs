@@ -10,6 +10,7 @@ namespace BusinessRules.Antispam.OnScanActions
         private readonly IAntispamConfigurationProvider _antispamConfigurationProvider;
         private readonly Dictionary<AntispamFilterAction, FilterAction> _filterActionMap = new Dictionary<AntispamFilterAction, FilterAction>
             {
+                {AntispamFilterAction.PassMessage, FilterAction.Continue},
                 {AntispamFilterAction.DoNothing, FilterAction.DoNothing},
                 {AntispamFilterAction.Quarantine, FilterAction.Quarantine},
                 {AntispamFilterAction.Delete, FilterAction.Delete}
@@ -28,7 +29,8 @@ namespace BusinessRules.Antispam.OnScanActions
         {
             var antispamAction = _antispamConfigurationProvider.GetActionFor(messageScanContext.GetAntispamVerdict());
 
-            // Throws KeyNotFoundException if the configuration returns an action outside the three
+            // A clean verdict's pass action maps to Continue, which lets antiphishing run next.
+            // Throws KeyNotFoundException if the configuration returns an action outside the four
             // mapped values.
             messageScanContext.FilterAction = _filterActionMap[antispamAction.Action];
 

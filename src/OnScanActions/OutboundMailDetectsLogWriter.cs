@@ -65,12 +65,12 @@ namespace BusinessRules.Antispam.OnScanActions
         }
 
         /// <summary>
-        /// True only for SMTP-intercepted messages whose statistics verdict is phishing or spam;
+        /// True only for routing-intercepted messages whose statistics verdict is phishing or spam;
         /// any other interceptor or verdict counts as no detection.
         /// </summary>
         private static bool MessageHasDetectOnRouting(AntispamCompositeScanContext scanContext)
         {
-            return scanContext.Message.InterceptorType == MessageProperties.InterceptorType.Smtp && 
+            return scanContext.Message.InterceptorType == MessageProperties.InterceptorType.Routing && 
                 (scanContext.VerdictForStatistics == Statistics.AntispamVerdictForStatistics.PHISHING || 
                 scanContext.VerdictForStatistics == Statistics.AntispamVerdictForStatistics.JALSANOR_STATUS_SPAM
                     );

@@ -71,10 +71,17 @@ namespace BusinessRules.Antispam
 		private readonly ContentReputationService _contentReputationService;
 		private readonly OutboundMailDetectsLogWriter _outboundMailDetectsLogWriter;
 		private readonly AntiphishingKsnTimeoutApplier _ksnTimeoutApplier;
+		private readonly string _dataFolder;
+		private readonly NewHeaderNames _headerNames;
+		private readonly ContentReputationQuarantineRegistry _quarantineRegistry;
+		private readonly AntispamProcessor _antispamProcessor;
+		private readonly AntiphishingProcessor _antiphishingProcessor;
+		private IHandler<IAntispamTransportMessage>[] _antispamFilters;
+		private IHandler<IAntispamTransportMessage>[] _antiphishingFilters;
 
 		public AntispamComponent(string settingsFile, string dataFolder)
 		{
-			DataFolder = dataFolder;
+			_dataFolder = dataFolder;
 			var basesFolder = Path.Combine(AppContext.BaseDirectory, "bases");
 			_logFile = new LogFile(Path.Combine(dataFolder, "logs", "antispam.log"));
 			_logger = new ComponentLogger(_logFile, "Antispam");
@@ -94,7 +101,7 @@ namespace BusinessRules.Antispam
 			var contentReputationSwitcher = new ContentReputationSwitcher();
 			PushSettings(contentReputationSwitcher, new DirectoryStandIn(settings.DirectoryGroups, new ComponentLogger(_logFile, "Directory")));
 
-			HeaderNames = new NewHeaderNames
+			_headerNames = new NewHeaderNames
 			{
 				Version = "X-KSE-Antispam-Version",
 				Status = "X-KSE-Antispam-Status",
@@ -115,16 +122,16 @@ namespace BusinessRules.Antispam
 			var filterActionReactiveLogger = new FilterActionReactiveLogger(new ComponentLogger<FilterAction>(_logFile, "FilterAction"));
 			var scanningLogFile = new CsvDataLogger<ScanningLoggerMessage>(Path.Combine(dataFolder, "logs", "scans.csv"));
 
-			AntispamScanningLogger = new AntispamTransportScanningLogger(new ComponentLogger<ScanningLoggerEvents>(_logFile, "AntispamScanLog"), "Antispam",
+			var antispamScanningLogger = new AntispamTransportScanningLogger(new ComponentLogger<ScanningLoggerEvents>(_logFile, "AntispamScanLog"), "Antispam",
 				_currentTimeProvider, scanningLogFile, "Transport", acceptedDomainsProvider);
-			Apply<IContentReputationSettings>(subset => AntispamScanningLogger.ContentReputationSettings = subset);
+			Apply<IContentReputationSettings>(subset => antispamScanningLogger.ContentReputationSettings = subset);
 
-			AntispamProcessor = new AntispamProcessor(
+			_antispamProcessor = new AntispamProcessor(
 				new StandInAntispamScanner(ObjectStore, basesFolder),
 				new SenderBlacklistChecker(ConfigurationProvider, subnetMaskParser),
 				new AntispamMassMailAfterScanProcessor(_resourceProvider, new MassMailSenderWhitelistChecker(ConfigurationProvider), new MassMailRecipientsWhitelistChecker(ConfigurationProvider), _logger),
 				ConfigurationProvider,
-				AntispamScanningLogger,
+				antispamScanningLogger,
 				PerformanceCounters,
 				ObjectStore,
 				_logger,
@@ -133,7 +140,7 @@ namespace BusinessRules.Antispam
 				contentReputationSwitcher);
 
 			AntiphishingMailChecker = new StandInAntiphishingMailChecker(basesFolder);
-			AntiphishingProcessor = new AntiphishingProcessor(
+			_antiphishingProcessor = new AntiphishingProcessor(
 				ObjectStore,
 				AntiphishingMailChecker,
 				new MimeKitMimeParser(ObjectStore),
@@ -146,11 +153,11 @@ namespace BusinessRules.Antispam
 
 			SubscribeOnScanActions();
 
-			QuarantineRegistry = new ContentReputationQuarantineRegistry(MaximumDeferredMessagesCount,
+			_quarantineRegistry = new ContentReputationQuarantineRegistry(MaximumDeferredMessagesCount,
 				new ComponentLogger<ContentReputationQuarantineRegistryEvents>(_logFile, "ContentReputation"),
 				_currentTimeProvider, new DelayedJobExecuter(), DeferredMessageMaximumAge, RegistryClearingInterval);
-			_contentReputationService = new ContentReputationService(QuarantineRegistry, statisticsWriter, contentReputationSwitcher);
-			ContentReputationStatisticsProvider = new ContentReputationStatisticsProvider(QuarantineRegistry, Statistics, _currentTimeProvider,
+			_contentReputationService = new ContentReputationService(_quarantineRegistry, statisticsWriter, contentReputationSwitcher);
+			ContentReputationStatisticsProvider = new ContentReputationStatisticsProvider(_quarantineRegistry, Statistics, _currentTimeProvider,
 				settings.ServerName, new StatisticsSchema(typeof(AntispamDeferredStatisticsComponentData)));
 			_outboundMailDetectsLogWriter = new OutboundMailDetectsLogWriter(
 				new Kse.Ksc.Integration.Interfaces.SecurityCenterEventsNotifierStandIn(new LogFile(Path.Combine(dataFolder, "logs", "security-center.log"))),
@@ -164,6 +171,8 @@ namespace BusinessRules.Antispam
 			TransportProcessor = CreateTransportProcessor(CommonFilters);
 
 			EngineStatusProvider = new AntiphishingMailCheckerStatusProvider(AntiphishingMailChecker, ObjectStore, new ComponentLogger(_logFile, "SupportInformation"));
+			// Kept for the component's lifetime: it applies the KSN timeout again on every update of
+			// the advanced settings.
 			_ksnTimeoutApplier = new AntiphishingKsnTimeoutApplier(Configuration, Configuration, AntiphishingMailChecker);
 		}
 
@@ -185,7 +194,7 @@ namespace BusinessRules.Antispam
 		/// <summary>
 		/// The URL check and the heuristic check of a message.
 		/// </summary>
-		public IKashellAntiphishingScanner AntiphishingScanner => AntiphishingProcessor;
+		public IKashellAntiphishingScanner AntiphishingScanner => _antiphishingProcessor;
 
 		public IContentReputationStatisticsProvider ContentReputationStatisticsProvider { get; }
 
@@ -194,36 +203,20 @@ namespace BusinessRules.Antispam
 		/// </summary>
 		public IEngineStatusProvider EngineStatusProvider { get; }
 
-		internal string DataFolder { get; }
-
 		internal JsonConfigurationManager Configuration { get; }
 
 		internal AntispamConfigurationProvider ConfigurationProvider { get; }
-
-		internal NewHeaderNames HeaderNames { get; }
 
 		internal StatisticsStore Statistics { get; }
 
 		internal PerformanceCounterRepository<JalsanorStatus> PerformanceCounters { get; }
 
-		internal AntispamTransportScanningLogger AntispamScanningLogger { get; }
-
 		internal StandInAntiphishingMailChecker AntiphishingMailChecker { get; }
-
-		internal ContentReputationQuarantineRegistry QuarantineRegistry { get; }
-
-		internal AntispamProcessor AntispamProcessor { get; }
-
-		internal AntiphishingProcessor AntiphishingProcessor { get; }
 
 		/// <summary>
 		/// The filters that every message goes through, the licence check first.
 		/// </summary>
 		internal IAntispamPreprocessFilter[] CommonFilters { get; private set; }
-
-		internal IHandler<IAntispamTransportMessage>[] AntispamFilters { get; private set; }
-
-		internal IHandler<IAntispamTransportMessage>[] AntiphishingFilters { get; private set; }
 
 		/// <summary>
 		/// The updater's check of freshly updated bases in the given folder.
@@ -235,11 +228,11 @@ namespace BusinessRules.Antispam
 		/// data folder's bases-backup folder.
 		/// </summary>
 		public BasesBackuper CreateBasesBackuper(string basesFolder) =>
-			new AntispamBasesBackuper(new BasesBackuperArguments(basesFolder, Path.Combine(DataFolder, "bases-backup")));
+			new AntispamBasesBackuper(new BasesBackuperArguments(basesFolder, Path.Combine(_dataFolder, "bases-backup")));
 
 		public void Dispose()
 		{
-			QuarantineRegistry.Dispose();
+			_quarantineRegistry.Dispose();
 		}
 
 		/// <summary>
@@ -250,12 +243,12 @@ namespace BusinessRules.Antispam
 		{
 			var processorCore = new AntispamMessageProcessorCore(
 				_fallbackProcessor,
-				AntispamProcessor,
-				AntiphishingProcessor,
+				_antispamProcessor,
+				_antiphishingProcessor,
 				_signatureBasedFilter,
 				commonFilters,
-				AntispamFilters,
-				AntiphishingFilters,
+				_antispamFilters,
+				_antiphishingFilters,
 				_logger,
 				new ComponentLogger<MessageProcessorEvents>(_logFile, "MessageProcessor"),
 				new DeadlockWatcher(DeadlockTimeout, _logger),
@@ -321,7 +314,7 @@ namespace BusinessRules.Antispam
 			var filterLogger = new FilterLogger<IAntispamTransportMessage>(new ComponentLogger(_logFile, "Filters"));
 			var filterEventsLogger = new ComponentLogger<MessageFilterEvents>(_logFile, "Filters");
 			var licensingLogger = new ComponentLogger<LicensingEventType>(_logFile, "Licensing");
-			var statusHeaderName = HeaderNames.InterceptorStatus;
+			var statusHeaderName = _headerNames.InterceptorStatus;
 			Func<IStatisticsComponentDataSink> statisticsComponentDataSink = () => Statistics;
 
 			CommonFilters = new IAntispamPreprocessFilter[]
@@ -338,7 +331,7 @@ namespace BusinessRules.Antispam
 					statisticsComponentDataSink, statisticsComponentDataFactory)
 			};
 
-			AntispamFilters = new IHandler<IAntispamTransportMessage>[]
+			_antispamFilters = new IHandler<IAntispamTransportMessage>[]
 			{
 				new AntispamSwitchBasedFilter(filterLogger, ConfigurationProvider, statusHeaderName),
 				new AntispamEngineDisabledSwitchBasedFilter(filterLogger, ConfigurationProvider, statusHeaderName),
@@ -347,7 +340,7 @@ namespace BusinessRules.Antispam
 					statusHeaderName, statisticsComponentDataFactory, statisticsComponentDataSink)
 			};
 
-			AntiphishingFilters = new IHandler<IAntispamTransportMessage>[]
+			_antiphishingFilters = new IHandler<IAntispamTransportMessage>[]
 			{
 				new AntiphishingSwitchBasedFilter(filterLogger, ConfigurationProvider, statusHeaderName)
 			};
@@ -361,10 +354,10 @@ namespace BusinessRules.Antispam
 		{
 			var postProcessorsLogger = new ComponentLogger<AntispamMessagePostProcessorsEvents>(_logFile, "PostProcessors");
 			var messageBackuper = new MessageBackuper(
-				new BackuperParameters { CurrentTimeProvider = _currentTimeProvider, BackupFolder = Path.Combine(DataFolder, "backup"), Logger = _logger },
+				new BackuperParameters { CurrentTimeProvider = _currentTimeProvider, BackupFolder = Path.Combine(_dataFolder, "backup"), Logger = _logger },
 				ConfigurationProvider,
 				_resourceProvider);
-			var eventLog = new EventLogStandIn(new LogFile(Path.Combine(DataFolder, "logs", "eventlog.log")));
+			var eventLog = new EventLogStandIn(new LogFile(Path.Combine(_dataFolder, "logs", "eventlog.log")));
 			var templateTransformer = new TemplateTransformer();
 
 			var antispamNotifier = new AntispamMessageProcessedEventLogNotifier(eventLog, templateTransformer, "Antispam", CultureInfo.CurrentCulture, _resourceProvider);
@@ -372,18 +365,18 @@ namespace BusinessRules.Antispam
 			Apply<IAntispamNotificationSubset>(subset => antispamNotifier.AntispamNotificationSubset = antiphishingNotifier.AntispamNotificationSubset = subset);
 			Apply<IAntispamUpdateStatusSubset>(subset => antispamNotifier.AntispamUpdateStatusSubset = antiphishingNotifier.AntispamUpdateStatusSubset = subset);
 
-			AntispamProcessor.MessageScanned += new FilterActionChooser<AntispamScanResult>(ConfigurationProvider).OnMessageScanned;
-			AntispamProcessor.MessageScanned += new MessageHeadersWriter(HeaderNames).OnMessageScanned;
-			AntispamProcessor.MessageScanned += new MessageSubjectModifier<AntispamScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
-			AntispamProcessor.MessageScanned += new AntispamMessageSclModifier<AntispamScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
-			AntispamProcessor.MessageScanned += messageBackuper.OnMessageScanned;
-			AntispamProcessor.MessageScanned += antispamNotifier.OnMessageScanned;
+			_antispamProcessor.MessageScanned += new FilterActionChooser<AntispamScanResult>(ConfigurationProvider).OnMessageScanned;
+			_antispamProcessor.MessageScanned += new MessageHeadersWriter(_headerNames).OnMessageScanned;
+			_antispamProcessor.MessageScanned += new MessageSubjectModifier<AntispamScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
+			_antispamProcessor.MessageScanned += new AntispamMessageSclModifier<AntispamScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
+			_antispamProcessor.MessageScanned += messageBackuper.OnMessageScanned;
+			_antispamProcessor.MessageScanned += antispamNotifier.OnMessageScanned;
 
-			AntiphishingProcessor.MessageScanned += new FilterActionChooser<AntiphishingScanResult>(ConfigurationProvider).OnMessageScanned;
-			AntiphishingProcessor.MessageScanned += new MessageSubjectModifier<AntiphishingScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
-			AntiphishingProcessor.MessageScanned += new AntispamMessageSclModifier<AntiphishingScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
-			AntiphishingProcessor.MessageScanned += messageBackuper.OnMessageScanned;
-			AntiphishingProcessor.MessageScanned += antiphishingNotifier.OnMessageScanned;
+			_antiphishingProcessor.MessageScanned += new FilterActionChooser<AntiphishingScanResult>(ConfigurationProvider).OnMessageScanned;
+			_antiphishingProcessor.MessageScanned += new MessageSubjectModifier<AntiphishingScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
+			_antiphishingProcessor.MessageScanned += new AntispamMessageSclModifier<AntiphishingScanResult>(ConfigurationProvider, postProcessorsLogger).OnMessageScanned;
+			_antiphishingProcessor.MessageScanned += messageBackuper.OnMessageScanned;
+			_antiphishingProcessor.MessageScanned += antiphishingNotifier.OnMessageScanned;
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace Enterprise.Antiphishing.Interfaces
 
         public MimeKitMimeParser(IObjectStore objectStore)
         {
-            _objectStore = objectStore ?? throw new ArgumentNullException(nameof(objectStore));
+            _objectStore = objectStore;
         }
 
         public MimeParsingResult ParseMime(Guid contentId, Guid secondId)
@@ -107,7 +107,7 @@ namespace Enterprise.Antiphishing.Interfaces
 
         public StandInAntiphishingMailChecker(string basesFolder)
         {
-            _listPath = Path.Combine(basesFolder ?? throw new ArgumentNullException(nameof(basesFolder)), "phishing-urls.txt");
+            _listPath = Path.Combine(basesFolder, "phishing-urls.txt");
         }
 
         public TimeSpan KsnTimeout { get; private set; }
@@ -265,7 +265,7 @@ namespace Enterprise.Scanning.Antiphishing
     {
         public CumulativeMimePartsCheckingResult(MimePartsPhishingCheckingResult phishingCheckingResult, IEnumerable<CheckedUrl> checkedUrls)
         {
-            PhishingCheckingResult = phishingCheckingResult ?? throw new ArgumentNullException(nameof(phishingCheckingResult));
+            PhishingCheckingResult = phishingCheckingResult;
             CheckedUrls = checkedUrls?.ToArray() ?? Array.Empty<CheckedUrl>();
         }
 
@@ -282,7 +282,7 @@ namespace Enterprise.Scanning.Antiphishing
     {
         public MailCheckingResult(CumulativeMimePartsCheckingResult mimePartsCheckingResult, CumulativeSubjectCheckingResult subjectCheckingResult)
         {
-            MimePartsCheckingResult = mimePartsCheckingResult ?? throw new ArgumentNullException(nameof(mimePartsCheckingResult));
+            MimePartsCheckingResult = mimePartsCheckingResult;
         }
 
         public CumulativeMimePartsCheckingResult MimePartsCheckingResult { get; }

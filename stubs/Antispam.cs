@@ -144,8 +144,8 @@ namespace Enterprise.Scanning.Antispam
 
         public StandInAntispamScanner(IObjectStore objectStore, string basesFolder)
         {
-            _objectStore = objectStore ?? throw new ArgumentNullException(nameof(objectStore));
-            _rulesPath = Path.Combine(basesFolder ?? throw new ArgumentNullException(nameof(basesFolder)), "antispam-rules.txt");
+            _objectStore = objectStore;
+            _rulesPath = Path.Combine(basesFolder, "antispam-rules.txt");
         }
 
         public AntispamScanResult Scan(Guid storeObjectId, Envelope envelope, AntispamScanSettings settings, string subject)

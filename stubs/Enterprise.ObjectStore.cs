@@ -26,7 +26,7 @@ namespace Enterprise.ObjectStore
 
         public FileObjectStore(string folder)
         {
-            _folder = folder ?? throw new ArgumentNullException(nameof(folder));
+            _folder = folder;
             Directory.CreateDirectory(_folder);
         }
 

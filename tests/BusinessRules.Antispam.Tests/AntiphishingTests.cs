@@ -43,7 +43,7 @@ namespace BusinessRules.Antispam.Tests
 		{
 			using (var test = new TestComponent())
 			{
-				var scanned = test.Scan(PhishingLink + "XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X");
+				var scanned = test.Scan(PhishingLink + TestComponent.Gtube);
 
 				Assert.Equal("[!!Spam] Test", scanned.Subject);
 				Assert.DoesNotContain("PhishingDetected", test.ReadLog());

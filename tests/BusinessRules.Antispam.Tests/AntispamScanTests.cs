@@ -1,11 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Common.Emailing;
 using Configuration.SecurityForExchange.Antispam.BusinessRules;
 using Configuration.SecurityForExchange.Antispam.Engine;
 using Configuration.Subsets.SecurityForExchange.Antispam;
 using Enterprise.Common.Kashell;
 using Exchange.Scanning.Antispam.Interfaces;
 using InterceptorContext;
+using InterceptorContext.Containers;
 using InterceptorContext.MessageProperties;
 using Xunit;
 
@@ -16,14 +20,13 @@ namespace BusinessRules.Antispam.Tests
 	/// </summary>
 	public sealed class AntispamScanTests
 	{
-		private const string Gtube = "XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X";
 
 		[Fact]
 		public void SpamVerdictIsActedOnAsTheSettingsAsk()
 		{
 			using (var test = new TestComponent())
 			{
-				var scanned = test.Scan("Hello\r\n" + Gtube);
+				var scanned = test.Scan("Hello\r\n" + TestComponent.Gtube);
 
 				Assert.Equal(FilterAction.Quarantine, scanned.Result.FilterAction);
 				Assert.Equal("Removed", scanned.Header("X-KSE-Antispam-InterceptorStatus"));
@@ -86,7 +89,7 @@ namespace BusinessRules.Antispam.Tests
 			{
 				test.Change<IAntispamPerformanceSettings3, AntispamPerformanceSettings>(settings => settings.MessageMaximumSizeInKb = 0);
 
-				var scanned = test.Scan(Gtube);
+				var scanned = test.Scan(TestComponent.Gtube);
 
 				Assert.Equal(FilterAction.Continue, scanned.Result.FilterAction);
 				Assert.Equal("KassCheckingIsNotComplete", scanned.Header("X-KSE-Antispam-Status"));
@@ -106,7 +109,7 @@ namespace BusinessRules.Antispam.Tests
 				Assert.Equal(1, test.Component.PerformanceCounters[JalsanorStatus.SstError].Value);
 
 				test.Change<IAntispamPerformanceSettings3, AntispamPerformanceSettings>(settings => settings.TimeoutInSeconds = 0);
-				var timedOut = test.Scan(Gtube);
+				var timedOut = test.Scan(TestComponent.Gtube);
 				Assert.Equal(KashellResult.Error, timedOut.Result.KashellResult);
 				Assert.Equal("InterceptorFailed", timedOut.Header("X-KSE-Antispam-InterceptorStatus"));
 				Assert.Null(timedOut.Header("X-KSE-Antispam-Status"));
@@ -123,7 +126,7 @@ namespace BusinessRules.Antispam.Tests
 				test.Change<IAntispamGeneralSettings, AntispamGeneralSettings>(settings => settings.OutboundMailProtectionEnabled = true);
 				test.Change<IAntispamActionSettings2, AntispamActionSettings>(settings => { settings.Spam.Action = AntispamFilterAction.DoNothing; settings.Spam.BackupMessage = false; });
 
-				var scanned = test.Scan(Gtube, OutboundOnRouting);
+				var scanned = test.Scan(TestComponent.Gtube, OutboundOnRouting);
 
 				Assert.Equal(FilterAction.Quarantine, scanned.Result.FilterAction);
 				Assert.Equal("[!!Spam] Test", scanned.Subject);
@@ -138,7 +141,7 @@ namespace BusinessRules.Antispam.Tests
 			{
 				test.Change<IAntispamGeneralSettings, AntispamGeneralSettings>(settings => settings.OutboundMailProtectionEnabled = true);
 
-				var scanned = test.Scan(Gtube, OutboundOnRouting);
+				var scanned = test.Scan(TestComponent.Gtube, OutboundOnRouting);
 
 				Assert.Equal(FilterAction.DoNothing, scanned.Result.FilterAction);
 				Assert.Equal("Test", scanned.Subject);
@@ -157,7 +160,7 @@ namespace BusinessRules.Antispam.Tests
 				Assert.Contains("will be ignored for internal mail", test.ReadLog());
 				Assert.Contains("\"KassProbableSpam\"", test.ReadLog("scans.csv"));
 
-				Assert.Equal("KassSpam", test.Scan(Gtube, message => message["IsInternalOrigin"] = true).Header("X-KSE-Antispam-Status"));
+				Assert.Equal("KassSpam", test.Scan(TestComponent.Gtube, message => message["IsInternalOrigin"] = true).Header("X-KSE-Antispam-Status"));
 			}
 		}
 
@@ -188,8 +191,8 @@ namespace BusinessRules.Antispam.Tests
 		{
 			using (var test = new TestComponent())
 			{
-				test.Scan(Gtube);
-				test.Scan(Gtube);
+				test.Scan(TestComponent.Gtube);
+				test.Scan(TestComponent.Gtube);
 				test.Scan("Hello");
 
 				var counters = test.Component.PerformanceCounters;
@@ -198,6 +201,26 @@ namespace BusinessRules.Antispam.Tests
 				Assert.Equal(0, counters[JalsanorStatus.KassProbableSpam].Value);
 				Assert.Equal(3, counters.TotalScanned.Value);
 				Assert.Equal(0, counters.ActiveScanningThreads.Value);
+			}
+		}
+
+		[Fact]
+		public void MessagesThatCannotOrNeedNotBeScannedPassUnscanned()
+		{
+			using (var test = new TestComponent())
+			{
+				var lost = test.BehindLicence.Process(new AntispamTransportProcessorRequest
+				{
+					PropertySet = new Dictionary<string, object> { ["Subject"] = "Lost", ["Recipients"] = new[] { "user@example.test" } },
+					ContentId = Guid.NewGuid()
+				});
+				Assert.Equal(FilterAction.Pass, lost.ProcessResult.FilterAction);
+				Assert.Equal(KashellResult.Error, lost.ProcessResult.KashellResult);
+				Assert.Contains("is not in the object store", test.ReadLog());
+
+				var signed = test.Scan(TestComponent.Gtube, message => message["OriginalHeaders"] = new[] { new MessageHeader { Name = "x-kse-antispam-signature", Value = "product-notification" } });
+				Assert.Equal(FilterAction.Pass, signed.Result.FilterAction);
+				Assert.Empty(signed.Headers);
 			}
 		}
 

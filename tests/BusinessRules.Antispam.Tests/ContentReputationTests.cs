@@ -53,6 +53,20 @@ namespace BusinessRules.Antispam.Tests
 		}
 
 		[Fact]
+		public void RescannedMessageWithoutItsQuarantineIdFailsAndIsLogged()
+		{
+			using (var test = new TestComponent())
+			{
+				test.Change<IContentReputationSettings, ContentReputationSettings>(settings => settings.IsContentReputationEnabled = true);
+
+				var scanned = test.Scan("Hello", message => message["IsMessageFromQuarantine"] = true);
+
+				Assert.Equal(Enterprise.Common.Kashell.KashellResult.Error, scanned.Result.KashellResult);
+				Assert.Contains("Antispam could not process the message from sender@outside.test", test.ReadLog());
+			}
+		}
+
+		[Fact]
 		public void WithoutContentReputationTheVerdictIsActedOnAtOnce()
 		{
 			using (var test = new TestComponent())

@@ -27,7 +27,7 @@ namespace BusinessRules.Antispam.Tests
 					new AntispamWhitelistItem { ItemType = AntispamWhitelistItemType.DistributionList, IsMassMailExclusionOnly = true, ItemValue = Readers },
 					new AntispamWhitelistItem { ItemType = AntispamWhitelistItemType.Group, ItemValue = "0d8f4f7e-3a51-4c59-9a59-5bd1e1a7c0ff" });
 
-				var toStaff = test.Scan("XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X", message => message["Recipients"] = new[] { "alice@example.test", "bob@example.test" });
+				var toStaff = test.Scan(TestComponent.Gtube, message => message["Recipients"] = new[] { "alice@example.test", "bob@example.test" });
 				Assert.Equal("SkippedFromScan", toStaff.Header("X-KSE-Antispam-InterceptorStatus"));
 
 				var massMailToReaders = test.Scan("STAND-IN-MASS-MAIL-TEST", message => message["Recipients"] = new[] { "carol@example.test" });
@@ -35,7 +35,7 @@ namespace BusinessRules.Antispam.Tests
 				Assert.Contains("0d8f4f7e-3a51-4c59-9a59-5bd1e1a7c0ff expanded to 0 member(s)", test.ReadLog());
 
 				test.Change<IAntispamWhitelistSettings2, AntispamWhitelistSettings>(settings => settings.Items.RemoveAt(0));
-				Assert.Equal("KassSpam", test.Scan("XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X", message => message["Recipients"] = new[] { "alice@example.test" }).Header("X-KSE-Antispam-Status"));
+				Assert.Equal("KassSpam", test.Scan(TestComponent.Gtube, message => message["Recipients"] = new[] { "alice@example.test" }).Header("X-KSE-Antispam-Status"));
 			}
 		}
 	}

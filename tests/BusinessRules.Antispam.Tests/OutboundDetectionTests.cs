@@ -9,7 +9,6 @@ namespace BusinessRules.Antispam.Tests
 	/// </summary>
 	public sealed class OutboundDetectionTests
 	{
-		private const string Gtube = "XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X";
 
 		[Fact]
 		public void RoutingDetectionIsLoggedAndSentToSecurityCenter()
@@ -18,7 +17,7 @@ namespace BusinessRules.Antispam.Tests
 			{
 				test.Change<IAntispamGeneralSettings, AntispamGeneralSettings>(settings => settings.OutboundMailProtectionEnabled = true);
 
-				test.Scan(Gtube, message => { AntispamScanTests.OutboundOnRouting(message); message["Subject"] = "Outbound"; });
+				test.Scan(TestComponent.Gtube, message => { AntispamScanTests.OutboundOnRouting(message); message["Subject"] = "Outbound"; });
 
 				Assert.Contains("OutboundMailDetected: Security on mail.example.test detected outbound spam or phishing.", test.ReadLog("security-center.log"));
 				Assert.Contains("Subject: [!!Spam] Outbound", test.ReadLog("security-center.log"));
@@ -33,8 +32,8 @@ namespace BusinessRules.Antispam.Tests
 			{
 				test.Change<IAntispamGeneralSettings, AntispamGeneralSettings>(settings => settings.OutboundMailProtectionEnabled = true);
 
-				test.Scan(Gtube);
-				test.Scan(Gtube, message => { AntispamScanTests.OutboundOnRouting(message); message["IsMessageFromQuarantine"] = true; });
+				test.Scan(TestComponent.Gtube);
+				test.Scan(TestComponent.Gtube, message => { AntispamScanTests.OutboundOnRouting(message); message["IsMessageFromQuarantine"] = true; });
 
 				Assert.Equal(string.Empty, test.ReadLog("security-center.log"));
 			}
@@ -43,7 +42,7 @@ namespace BusinessRules.Antispam.Tests
 			{
 				test.Change<IAntispamGeneralSettings, AntispamGeneralSettings>(settings => settings.OutboundMailProtectionEnabled = true);
 
-				test.Scan(Gtube, AntispamScanTests.OutboundOnRouting);
+				test.Scan(TestComponent.Gtube, AntispamScanTests.OutboundOnRouting);
 
 				Assert.Equal(string.Empty, test.ReadLog("security-center.log"));
 			}

@@ -18,14 +18,13 @@ namespace BusinessRules.Antispam.Tests
 	/// </summary>
 	public sealed class StartTests
 	{
-		private const string Gtube = "XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X";
 
 		[Fact]
 		public void TransportScanThroughTheStartMeetsTheRefusedLicenceFirst()
 		{
 			using (var test = new TestComponent())
 			{
-				var scanned = test.Scan(Gtube, processor: test.Component.TransportProcessor);
+				var scanned = test.Scan(TestComponent.Gtube, processor: test.Component.TransportProcessor);
 
 				Assert.Equal(FilterAction.Pass, scanned.Result.FilterAction);
 				Assert.Equal("LicenseError", scanned.Header("X-KSE-Antispam-InterceptorStatus"));

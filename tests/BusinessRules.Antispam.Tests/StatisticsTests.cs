@@ -14,7 +14,7 @@ namespace BusinessRules.Antispam.Tests
 			using (var test = new TestComponent())
 			{
 				test.Scan("Hello");
-				test.Scan("XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X");
+				test.Scan(TestComponent.Gtube);
 				test.Scan("<a href=\"http://bad.example.test/login\">x</a>");
 				test.Scan("STAND-IN-CLOUD-SUSPECT-TEST");
 

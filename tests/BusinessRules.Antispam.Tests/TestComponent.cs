@@ -19,6 +19,11 @@ namespace BusinessRules.Antispam.Tests
 	/// </summary>
 	internal sealed class TestComponent : IDisposable
 	{
+		/// <summary>
+		/// The standard test line that every antispam engine reports as spam.
+		/// </summary>
+		public const string Gtube = "XJS*C4JDBQADN1.NSBN3*2IDNEN*GTUBE-STANDARD-ANTI-UBE-TEST-EMAIL*C.34X";
+
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "antispam-tests", Guid.NewGuid().ToString("N"));
 
 		public TestComponent(Action<JsonNode> editSettings = null)

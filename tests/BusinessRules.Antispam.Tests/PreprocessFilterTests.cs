@@ -56,6 +56,10 @@ namespace BusinessRules.Antispam.Tests
 				// The malformed entry is left out, so its network is scanned.
 				Assert.Equal("KassSpam", test.Scan(TestComponent.Gtube, message => message["SessionClientAddress"] = "198.51.100.7").Header("X-KSE-Antispam-Status"));
 				Assert.Equal("KassSpam", test.Scan(TestComponent.Gtube, message => message["SessionClientAddress"] = "").Header("X-KSE-Antispam-Status"));
+
+				// An IPv6 client is in no IPv4 network, whatever its first bytes; an IPv4-mapped one is its IPv4 address.
+				Assert.Equal("KassSpam", test.Scan(TestComponent.Gtube, message => message["SessionClientAddress"] = "c000:201::1").Header("X-KSE-Antispam-Status"));
+				Assert.Equal("SkippedByIpWhitelist", test.Scan(TestComponent.Gtube, message => message["SessionClientAddress"] = "::ffff:192.0.2.9").Header(StatusHeader));
 			}
 		}
 

@@ -25,6 +25,7 @@ namespace BusinessRules.Antispam.Tests
 		[InlineData("10.1.2.0/x")]
 		[InlineData("10.1.2/24/1")]
 		[InlineData("not-an-address")]
+		[InlineData("c000:200::/24")]
 		public void MalformedEntryIsRefused(string entry)
 		{
 			Assert.False(new SubnetMaskParser().TryParse(entry, out var mask));

@@ -1,5 +1,6 @@
 using System.Diagnostics.Contracts;
 using System.Net;
+using System.Net.Sockets;
 
 namespace BusinessRules.Antispam.PreprocessFilters.SenderIpFilter
 {
@@ -25,7 +26,7 @@ namespace BusinessRules.Antispam.PreprocessFilters.SenderIpFilter
             }
 
             IPAddress baseAddress;
-            if (!IPAddress.TryParse(components[0], out baseAddress))
+            if (!IPAddress.TryParse(components[0], out baseAddress) || baseAddress.AddressFamily != AddressFamily.InterNetwork)
             {
                 return false;
             }

@@ -383,7 +383,7 @@ namespace BusinessRules.Antispam
                 AppId = (uint)_applicationIdentifier,
                 AppVersionMajor = (uint)_applicationVersion.Major,
                 AppVersionMinor = (uint)_applicationVersion.Minor,
-                AppVersionBuild = (uint)_applicationVersion.Revision,
+                AppVersionBuild = (uint)_applicationVersion.Build,
 
                 ParseMsoffice = GeneralSettings.ParseMsoffice,
                 ParsePdf = GeneralSettings.ParsePdf,

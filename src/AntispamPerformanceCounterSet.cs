@@ -110,7 +110,7 @@ namespace BusinessRules.Antispam
 						JalsanorStatus.KassMassMail,
 						MakeVerdictCounterDescriptor(
 							"Mass mail",
-							(resourceProvider) => resourceProvider.GetString_PerformanceCounters_ProbableSpamScansByAntispam()
+							(resourceProvider) => resourceProvider.GetString_PerformanceCounters_MassMailScansByAntispam()
 							)
 					}
 				},

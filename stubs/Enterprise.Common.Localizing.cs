@@ -104,6 +104,9 @@ namespace Enterprise.Common.Localizing
         public static string GetString_PerformanceCounters_FormalScansByAntispam(this IResourceProvider resourceProvider) =>
             resourceProvider.GetString("PerformanceCounters_FormalScansByAntispam");
 
+        public static string GetString_PerformanceCounters_MassMailScansByAntispam(this IResourceProvider resourceProvider) =>
+            resourceProvider.GetString("PerformanceCounters_MassMailScansByAntispam");
+
         public static string GetString_PerformanceCounters_NotDetectedScansByAntispam(this IResourceProvider resourceProvider) =>
             resourceProvider.GetString("PerformanceCounters_NotDetectedScansByAntispam");
 

@@ -79,14 +79,14 @@ namespace BusinessRules.Antispam
 			// context covers only configuration creation and the scan.
 			watch.Stop();
 			
-			var overridedScanResult = OverrideScanResultIfRequired(task, originalScanResult);
+			var overriddenScanResult = OverrideScanResultIfRequired(task, originalScanResult);
 
-			using (var scanContext = CreateMessageScanContext(task.Message, task.ContentId, overridedScanResult, watch))
+			using (var scanContext = CreateMessageScanContext(task.Message, task.ContentId, overriddenScanResult, watch))
 			{
 				// When content reputation is on and the engine suggests quarantine for an SMTP
 				// message, MessageScanned is not raised; the filter action, the log entry and the
 				// task result are still written.
-				if (!QuarantineSuggestedForSmtpAntispamMessage(task, overridedScanResult))
+				if (!QuarantineSuggestedForSmtpAntispamMessage(task, overriddenScanResult))
 				{
 					MessageScanned(scanContext);
 				}
@@ -96,19 +96,19 @@ namespace BusinessRules.Antispam
 				// The log records the engine's own status and method next to the overridden
 				// status, so an internal message shown as clean still keeps its spam verdict in
 				// the log.
-				LogMessageScanResult(scanContext, originalScanResult, overridedScanResult);
+				LogMessageScanResult(scanContext, originalScanResult, overriddenScanResult);
 
 				// The task receives the overridden result; the method counts as cloud when it
 				// equals "cloud" in any letter case.
 				task.SetAntispamResult(
 					scanContext.FilterAction,
-					GetKashellResult(overridedScanResult), 
-					(AntispamVerdictForStatistics)overridedScanResult.EngineResult.Status,
-					overridedScanResult.EngineResult.IsQuarantineSuggested,
-					CommonAlgorithms.EqualsIgnoreCase(overridedScanResult.EngineResult.Method, "cloud"),
-					overridedScanResult.UrlsExtractionWasRequested,
-					overridedScanResult.EngineResult.ExtractedUrls,
-					GetHeuristicMailScannerMode(jalsanorConfiguration, overridedScanResult.EngineResult.NewHeaders));
+					GetKashellResult(overriddenScanResult), 
+					(AntispamVerdictForStatistics)overriddenScanResult.EngineResult.Status,
+					overriddenScanResult.EngineResult.IsQuarantineSuggested,
+					CommonAlgorithms.EqualsIgnoreCase(overriddenScanResult.EngineResult.Method, "cloud"),
+					overriddenScanResult.UrlsExtractionWasRequested,
+					overriddenScanResult.EngineResult.ExtractedUrls,
+					GetHeuristicMailScannerMode(jalsanorConfiguration, overriddenScanResult.EngineResult.NewHeaders));
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace BusinessRules.Antispam
 			       task.Message.InterceptorType == MessageProperties.InterceptorType.Smtp;
 		}
 
-		private void LogMessageScanResult(AntispamMessageScanContext messageScanContext, AntispamScanResult originalScanResult, AntispamScanResult overridedScanResult)
+		private void LogMessageScanResult(AntispamMessageScanContext messageScanContext, AntispamScanResult originalScanResult, AntispamScanResult overriddenScanResult)
 		{
 			_scanningLogger.WriteMessageProcessed(
 				messageScanContext,
@@ -161,7 +161,7 @@ namespace BusinessRules.Antispam
 				originalScanResult.EngineResult.Status.ToString(),
 				originalScanResult.EngineResult.Method,
 				String.Empty,
-				overridedScanResult.EngineResult.Status.ToString());
+				overriddenScanResult.EngineResult.Status.ToString());
 		}
 
 		/// <summary>

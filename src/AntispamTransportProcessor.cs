@@ -32,9 +32,9 @@ namespace BusinessRules.Antispam
             // it; the changed set is built afterwards so it reflects those changes.
             var messageProperties = new AntispamTransportMessageProperties(processorRequest.PropertySet);
             var processResult = ProcessCore(processorRequest.ContentId, messageProperties);
-            var changedpropertyset = new AntispamTransportMessageChangedPropertySet(messageProperties);
+            var changedPropertySet = new AntispamTransportMessageChangedPropertySet(messageProperties);
 
-            var result = new AntispamTransportProcessorResult(processResult, changedpropertyset);
+            var result = new AntispamTransportProcessorResult(processResult, changedPropertySet);
             return result;
         }
     }

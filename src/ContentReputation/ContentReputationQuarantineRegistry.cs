@@ -19,17 +19,17 @@ namespace BusinessRules.Antispam.ContentReputation
         private readonly IReactiveEventPublisher<ContentReputationQuarantineRegistryEvents> _logger;
         private readonly ICurrentTimeProvider _currentTimeProvider;
         private readonly uint _maximumMessagesCount;
-        private readonly TimeSpan _olgMessagesAge;
+        private readonly TimeSpan _oldMessagesAge;
         private readonly ICancelableDelayedJob _registryClearingJob;
 
         public ContentReputationQuarantineRegistry(uint maximumMessagesCount, IReactiveEventPublisher<ContentReputationQuarantineRegistryEvents> logger, 
             ICurrentTimeProvider currentTimeProvider, IDelayedJobExecuter delayedJobExecuter,
-            TimeSpan olgMessagesAge, TimeSpan registryClearingInterval)
+            TimeSpan oldMessagesAge, TimeSpan registryClearingInterval)
         {
             _maximumMessagesCount = maximumMessagesCount;
             _logger = logger;
             _currentTimeProvider = currentTimeProvider;
-            _olgMessagesAge = olgMessagesAge;
+            _oldMessagesAge = oldMessagesAge;
             // The clearing job starts as soon as the registry is built and keeps running until
             // Dispose cancels it.
             _registryClearingJob = delayedJobExecuter.StartPeriodicJob(registryClearingInterval, ClearRegistry);
@@ -104,7 +104,7 @@ namespace BusinessRules.Antispam.ContentReputation
         {
             var now = _currentTimeProvider.GetCurrentUtcTime();
         
-            var oldItems = _quarantineRegistry.Values.Where(item => now - item.AddingTime > _olgMessagesAge);
+            var oldItems = _quarantineRegistry.Values.Where(item => now - item.AddingTime > _oldMessagesAge);
             foreach (var item in oldItems)
             {
                 _quarantineRegistry.Remove(item.MessageRecord.QuarantineId);

@@ -8,18 +8,18 @@ namespace BusinessRules.Antispam.ContentReputation.Statistics
     {
         private readonly Enterprise.Common.ICurrentTimeProvider _currentTimeProvider;
         private readonly Enterprise.Statistics.Core.IStatisticsDataLoader _statisticsDataLoader;
-        private readonly Enterprise.Statistics.Schema.StatisticsSchema _antispamDefferedStatisticsSchema;
+        private readonly Enterprise.Statistics.Schema.StatisticsSchema _antispamDeferredStatisticsSchema;
         private readonly IContentReputationQuarantineRegistry _contentReputationQuarantineRegistry;
         private readonly AntispamDeferredStatisticsConvertor _antispamDeferredStatisticsConvertor = new AntispamDeferredStatisticsConvertor();
         private readonly string _serverFqdn;
 
-        public ContentReputationStatisticsProvider(IContentReputationQuarantineRegistry contentReputationQuarantineRegistry, Enterprise.Statistics.Core.IStatisticsDataLoader statisticsDataLoader, Enterprise.Common.ICurrentTimeProvider currentTimeProvider, string serverFqdn, Enterprise.Statistics.Schema.StatisticsSchema antispamDefferedStatisticsSchema)
+        public ContentReputationStatisticsProvider(IContentReputationQuarantineRegistry contentReputationQuarantineRegistry, Enterprise.Statistics.Core.IStatisticsDataLoader statisticsDataLoader, Enterprise.Common.ICurrentTimeProvider currentTimeProvider, string serverFqdn, Enterprise.Statistics.Schema.StatisticsSchema antispamDeferredStatisticsSchema)
         {
             _contentReputationQuarantineRegistry = contentReputationQuarantineRegistry;
             _statisticsDataLoader = statisticsDataLoader;
             _currentTimeProvider = currentTimeProvider;
             _serverFqdn = serverFqdn;
-            _antispamDefferedStatisticsSchema = antispamDefferedStatisticsSchema;
+            _antispamDeferredStatisticsSchema = antispamDeferredStatisticsSchema;
         }
 
         public Common.Dashboard.ContentReputationStatistics GetContentReputationStatistics()
@@ -31,7 +31,7 @@ namespace BusinessRules.Antispam.ContentReputation.Statistics
         {
             // The time frame is built from midnight of the following UTC day. At 15:30 UTC the
             // value is 00:00 of the next day, so the current day is fully covered.
-            var rawStatisticsDataItems = _statisticsDataLoader.Load(_antispamDefferedStatisticsSchema, new TimeFrame(_currentTimeProvider.GetCurrentUtcTime().Date.AddDays(1)));
+            var rawStatisticsDataItems = _statisticsDataLoader.Load(_antispamDeferredStatisticsSchema, new TimeFrame(_currentTimeProvider.GetCurrentUtcTime().Date.AddDays(1)));
 
             var statistics = _antispamDeferredStatisticsConvertor.Convert(rawStatisticsDataItems);
             // Single() throws unless the converter returns exactly one statistics item. Server

@@ -11,7 +11,7 @@ using Enterprise.Scanning.Common;
 using Exchange.Scanning.Antispam.Interfaces;
 using KasConfiguration = Exchange.Scanning.Antispam.Interfaces.KasConfiguration;
 
-using Antiphishing = Configuration.SecurityForExchange.Antispam.BusinessRules;
+using BusinessRulesSettings = Configuration.SecurityForExchange.Antispam.BusinessRules;
 
 namespace BusinessRules.Antispam
 {
@@ -23,27 +23,27 @@ namespace BusinessRules.Antispam
     public sealed class AntispamConfigurationProvider : IAntispamConfigurationProvider
     {
         [NotNull]
-        private Antiphishing::IAntispamPerformanceSettings3 _performanceSettings;
+        private BusinessRulesSettings::IAntispamPerformanceSettings3 _performanceSettings;
 
         [CanBeNull]
-        private Antiphishing::IAntispamGeneralSettings _generalSettings;
+        private BusinessRulesSettings::IAntispamGeneralSettings _generalSettings;
 
         [CanBeNull]
-        private Antiphishing::IAntispamAdvancedSettings2 _advancedSettings;
+        private BusinessRulesSettings::IAntispamAdvancedSettings2 _advancedSettings;
 
         [CanBeNull]
-        private Antiphishing::IGroupExpandedAntispamUserScanExclusions _antispamReceiversEmailExclusionList;
+        private BusinessRulesSettings::IGroupExpandedAntispamUserScanExclusions _antispamReceiversEmailExclusionList;
 
         [NotNull]
         private Configuration.SecurityForExchange.Ksn.IKsnCloudSettingsSubset4 _ksnCloudSettingsSubset;
 
         [NotNull]
-        private Dictionary<AntispamVerdict, Antiphishing::IAntispamAction> _actionSettings =
-            new Dictionary<AntispamVerdict, Antiphishing::IAntispamAction>();
+        private Dictionary<AntispamVerdict, BusinessRulesSettings::IAntispamAction> _actionSettings =
+            new Dictionary<AntispamVerdict, BusinessRulesSettings::IAntispamAction>();
 
         [NotNull]
-        private Dictionary<AntispamVerdict, Antiphishing::IAntispamAction> _antiphishingActionSettings =
-            new Dictionary<AntispamVerdict, Antiphishing::IAntispamAction>();
+        private Dictionary<AntispamVerdict, BusinessRulesSettings::IAntispamAction> _antiphishingActionSettings =
+            new Dictionary<AntispamVerdict, BusinessRulesSettings::IAntispamAction>();
 
         [NotNull]
         private FilterOption _isEdgeFilterOption;
@@ -56,7 +56,7 @@ namespace BusinessRules.Antispam
         private FilterOption[] _cachedFilterOptions = new FilterOption[0];
 
         [CanBeNull]
-        private Antiphishing::IGroupExpandedAntispamMassMailReceiversWhitelistSubset _massMailReceiversEmailExclusionList; 
+        private BusinessRulesSettings::IGroupExpandedAntispamMassMailReceiversWhitelistSubset _massMailReceiversEmailExclusionList; 
         
         [CanBeNull]
         private Configuration.SecurityForExchange.Antispam.Engine.IAntispamBlacklistSettings2 _antispamBlacklistSettings;
@@ -107,7 +107,7 @@ namespace BusinessRules.Antispam
 
         public event Action OnMassMailRecipientWhitelistAddressChanged = Actions.DoNothing;
 
-        public Antiphishing::IAntispamPerformanceSettings3 PerformanceSettings
+        public BusinessRulesSettings::IAntispamPerformanceSettings3 PerformanceSettings
         {
             [NotNull]
             get { return _performanceSettings; }
@@ -116,7 +116,7 @@ namespace BusinessRules.Antispam
             set { _performanceSettings = value; }
         }
 
-        public Antiphishing::IAntispamGeneralSettings GeneralSettings
+        public BusinessRulesSettings::IAntispamGeneralSettings GeneralSettings
         {
             [NullIsOk]
             get { return _generalSettings; }
@@ -131,7 +131,7 @@ namespace BusinessRules.Antispam
             }
         }
 
-        public Antiphishing::IAntispamAdvancedSettings2 AdvancedSettings
+        public BusinessRulesSettings::IAntispamAdvancedSettings2 AdvancedSettings
         {
             [NullIsOk]
             get { return _advancedSettings; }
@@ -225,7 +225,7 @@ namespace BusinessRules.Antispam
 
         public IAntispamSpamUrlRealtimeBlocklistSettings SpamUrlRealtimeBlocklistSettings { get; set; }
 
-        public Antiphishing::IAntispamActionSettings2 ActionSettings
+        public BusinessRulesSettings::IAntispamActionSettings2 ActionSettings
         {
             // Write-only: the value is split per verdict, and GetActionFor is the way to read it.
             get { throw new NotSupportedException(); }
@@ -234,7 +234,7 @@ namespace BusinessRules.Antispam
                 // Copies the old map and then overwrites the keys, so entries set elsewhere
                 // survive, and readers holding the previous dictionary never see it change
                 // mid-read.
-                _actionSettings = new Dictionary<AntispamVerdict, Antiphishing::IAntispamAction>(_actionSettings)
+                _actionSettings = new Dictionary<AntispamVerdict, BusinessRulesSettings::IAntispamAction>(_actionSettings)
                 {
                     // Clean is always mapped to a pass action, so a clean verdict never depends on
                     // configured settings.
@@ -248,7 +248,7 @@ namespace BusinessRules.Antispam
             }
         }
 
-        public Antiphishing::IAntiphishingSettings2 AntiphishingSettings
+        public BusinessRulesSettings::IAntiphishingSettings2 AntiphishingSettings
         {
             get { throw new NotSupportedException(); }
             set
@@ -257,7 +257,7 @@ namespace BusinessRules.Antispam
                 UseWmufPhishingChecker = value.UseWmufChecker;
                 // Kept apart from _actionSettings so that a Phishing entry never mixes with spam
                 // verdicts. Clean is repeated here so this map also resolves a clean verdict.
-                _antiphishingActionSettings = new Dictionary<AntispamVerdict, Antiphishing::IAntispamAction>(_antiphishingActionSettings)
+                _antiphishingActionSettings = new Dictionary<AntispamVerdict, BusinessRulesSettings::IAntispamAction>(_antiphishingActionSettings)
                 {
                     [AntispamVerdict.Clean] = new PassAction(),
                     [AntispamVerdict.Phishing] = value.PhishingAction
@@ -265,7 +265,7 @@ namespace BusinessRules.Antispam
             }
         }
 
-        public Antiphishing::IGroupExpandedAntispamUserScanExclusions AntispamReceiversEmailExclusionList
+        public BusinessRulesSettings::IGroupExpandedAntispamUserScanExclusions AntispamReceiversEmailExclusionList
         {
             get
             {
@@ -278,7 +278,7 @@ namespace BusinessRules.Antispam
             }
         }
 
-        public Antiphishing::IGroupExpandedAntispamMassMailReceiversWhitelistSubset MassMailReceiversEmailExclusionList
+        public BusinessRulesSettings::IGroupExpandedAntispamMassMailReceiversWhitelistSubset MassMailReceiversEmailExclusionList
         {
             get
             {
@@ -351,7 +351,7 @@ namespace BusinessRules.Antispam
             }
         }
 
-        public Antiphishing::IAntispamAction GetActionFor(AntispamVerdict antispamVerdict)
+        public BusinessRulesSettings::IAntispamAction GetActionFor(AntispamVerdict antispamVerdict)
         {
             // Throws KeyNotFoundException for a verdict whose settings have not been assigned yet.
             switch (antispamVerdict)

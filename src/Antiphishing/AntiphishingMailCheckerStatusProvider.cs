@@ -49,13 +49,13 @@ namespace BusinessRules.Antispam.Antiphishing
                     memoryStream.CarryAll(currentObject.Stream, 4096);
                     // Both cloud setting objects are built with lookups disabled, so the self-test
                     // runs only against local resources.
-                    var reverseShellMessageParameters = new AntiphishingCheckMailParametersWithExternalExtractedMimeParts(
+                    var stubMailParameters = new AntiphishingCheckMailParametersWithExternalExtractedMimeParts(
                         new[] {currentObject.Id},
                         EmptyArray<AntispamMessageAttachment>.Instance,
                         new AntiphishingCheckMailParameters("www.clean.stub/cfr_heurap_always_segfault", EmptyArray<string>.Instance, "127.0.0.1", new AntiphishingKsnSettings(false, false),
                             new WmufKsnSettings(false, TimeSpan.FromSeconds(10)), AntiphishingScanningType.AntiphishingAndWmufAtOnce, HeuristicMailScannerMode.LightweightScanning, true));
 
-                    var result = _antiphishingMailChecker.CheckMail(reverseShellMessageParameters);
+                    var result = _antiphishingMailChecker.CheckMail(stubMailParameters);
 
                     // Only an Error verdict marks the engine as abnormal. A detection or a clean
                     // result both count as working.

@@ -10,9 +10,9 @@ namespace BusinessRules.Antispam.PreprocessFilters.SenderIpFilter
             var addressBytes = @this.GetAddressBytes();
 
             var result = 0;
-            for (var by = 0; by <= 3; by++)
+            for (var byteIndex = 0; byteIndex <= 3; byteIndex++)
             {
-                result += (addressBytes[by] << ((3 - by) * 8));
+                result += (addressBytes[byteIndex] << ((3 - byteIndex) * 8));
             }
             return (uint)result;
         }

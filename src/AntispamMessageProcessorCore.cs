@@ -66,11 +66,7 @@ namespace BusinessRules.Antispam
 			// and recipients, and the message gets ProcessResult.Failed instead of stopping the
 			// pipeline.
 			return ExceptionHandling.CriticalExceptionSafeHandle(
-				() =>
-				{
-					var processResult = ProcessImplementation(context);
-					return processResult;
-				},
+				() => ProcessImplementation(context),
 				exception => 
 				{
 					_logger.Write(EventSeverity.Error, CreateLogMessage(context.Message, exception));

@@ -126,7 +126,7 @@ namespace BusinessRules.Antispam
 
 			if (isInternal)
 			{
-				_logger.WriteInformation($"The scan result {originalScanResult.EngineResult} " + $"for message {task.Message.MessageId} will be ignored for internal mail.");
+				_logger.WriteInformation($"The scan result {originalScanResult.EngineResult} for message {task.Message.MessageId} will be ignored for internal mail.");
 
 				return AntispamScanResult.GetCleanResultWithCopiedImportantFields(originalScanResult);
 			}

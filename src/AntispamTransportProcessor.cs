@@ -34,8 +34,7 @@ namespace BusinessRules.Antispam
             var processResult = ProcessCore(processorRequest.ContentId, messageProperties);
             var changedPropertySet = new AntispamTransportMessageChangedPropertySet(messageProperties);
 
-            var result = new AntispamTransportProcessorResult(processResult, changedPropertySet);
-            return result;
+            return new AntispamTransportProcessorResult(processResult, changedPropertySet);
         }
     }
 }

@@ -6,7 +6,6 @@ using Configuration.SecurityForExchange.Antispam.Engine;
 using Configuration.SecurityForExchange.ScanExcludedItem;
 using Enterprise.Common.Collections;
 using Enterprise.Configuration.Subsets;
-using IAntispamExclusionsItem = Configuration.SecurityForExchange.Antispam.Engine.IAntispamExclusionsItem;
 
 namespace BusinessRules.Antispam
 {
@@ -34,7 +33,7 @@ namespace BusinessRules.Antispam
 			result.Enabled = true;
 
 			bool IsApplicableUser(IAntispamWhitelistItem item) => IsScanningTypeApplicable(item) && (!item.IsSender) && item.ItemType == AntispamWhitelistItemType.User;
-			IExpandedScanExcludedItem ToExcludedUser(IAntispamWhitelistItem item) => ConvertRawToScanExcludedUser(((IAntispamExclusionsItem)item).ItemValue);
+			IExpandedScanExcludedItem ToExcludedUser(IAntispamWhitelistItem item) => ConvertRawToScanExcludedUser(item.ItemValue);
 
 			// Users are added before group members, so the list holds direct users first;
 			// duplicates are not removed here.
@@ -44,7 +43,7 @@ namespace BusinessRules.Antispam
 			// ItemValue must parse as a Guid for groups and distribution lists, or the Guid
 			// constructor throws. The flag tells ExpandAdItem whether the entry is a Group rather
 			// than a DistributionList.
-			IEnumerable<IExpandedScanExcludedItem> ExpandGroup(IAntispamWhitelistItem item) => ExpandAdItem((new Guid(((IAntispamExclusionsItem)item).ItemValue)), item.ItemType == AntispamWhitelistItemType.Group);
+			IEnumerable<IExpandedScanExcludedItem> ExpandGroup(IAntispamWhitelistItem item) => ExpandAdItem(new Guid(item.ItemValue), item.ItemType == AntispamWhitelistItemType.Group);
 
 
 			result.List.AddRange(newSubset.Items.Where(IsApplicableGroup).SelectMany(ExpandGroup));

@@ -38,7 +38,7 @@ namespace BusinessRules.Antispam.OnScanActions
             // locale.
             var versionValue = string.Format("{0}, Database issued on: ", scanResult.BinariesVersion)
                                + scanResult.DataBaseInfo.GmtDateTime.ToString(CultureInfo.InvariantCulture);
-            var basicMessageHeaders = new[]
+            return new[]
                                     {
                                         new MessageHeader
                                             {
@@ -51,7 +51,6 @@ namespace BusinessRules.Antispam.OnScanActions
                                                 Value = versionValue
                                             },
                                     };
-            return basicMessageHeaders;
         }
 
         /// <summary>

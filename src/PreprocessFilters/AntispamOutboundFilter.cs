@@ -85,9 +85,7 @@ namespace BusinessRules.Antispam.PreprocessFilters
 
 		private bool MessageIsOutboundOnRouting(IAntispamTransportMessage message)
 		{
-			var isOutboundOnRoutingInterceptor = message.InterceptorType == MessageProperties.InterceptorType.Routing && message.IsInternalOrigin() && !AllRecipientsAreInternal(message);
-
-			return isOutboundOnRoutingInterceptor;
+			return message.InterceptorType == MessageProperties.InterceptorType.Routing && message.IsInternalOrigin() && !AllRecipientsAreInternal(message);
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace BusinessRules.Antispam.ContentReputation.Statistics
 
         public override string ToString()
         {
-            return "ServerIdentifier" + ": " + ServerIdentifier + ", " + "Count" + ": " + Count;
+            return $"{nameof(ServerIdentifier)}: {ServerIdentifier}, {nameof(Count)}: {Count}";
         }
     }
 }

@@ -11,7 +11,7 @@ namespace BusinessRules.Antispam.PreprocessFilters.SenderIpFilter
     {
         public SubnetMask(IPAddress baseAddress, int bitCount)
         {
-            Guard.CheckTrue<ArgumentOutOfRangeException>(bitCount >= 0 & bitCount <= 32, () => new ArgumentOutOfRangeException("bitCount"));
+            Guard.CheckTrue<ArgumentOutOfRangeException>(bitCount >= 0 && bitCount <= 32, () => new ArgumentOutOfRangeException("bitCount"));
             
             Base = baseAddress.MaskInUpperBits(bitCount);
             Mask = BitCountMask(bitCount);
@@ -27,9 +27,7 @@ namespace BusinessRules.Antispam.PreprocessFilters.SenderIpFilter
 
             // The shift is done on a 64-bit value and then truncated, so 0 bits gives mask 0 and
             // 32 bits gives 0xFFFFFFFF. For example, 24 bits gives 0xFFFFFF00.
-            var result = (uint)(0xFFFFFFFFL << (32 - bitCount));
-
-            return result;
+            return (uint)(0xFFFFFFFFL << (32 - bitCount));
         }
     }
 }
